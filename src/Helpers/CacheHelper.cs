@@ -45,7 +45,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         /// Same fallback order as the overload above, but keys are "{norm}_{version}_{language}",
         /// e.g. "X_3_fr".
         /// </summary>
-        public static XmlDocument GetXmlDocForLanguage(Dictionary<string, XmlDocument> internalCache, string norm,
+        public static XmlDocument GetXmlDocForLanguage(this Dictionary<string, XmlDocument> internalCache, string norm,
             string version)
         {
             if (UserContext.CurrentUserContext.CurrentLanguage != null)

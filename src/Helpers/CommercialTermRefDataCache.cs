@@ -2,16 +2,16 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
-using Vortal.CommonLibrary.Caching;
-using Vortal.CommonLibrary.Common;
-using Vortal.CommonLibrary.SOA;
-using Vortal.CommonLibrary.MvcLib.STS;
-using Vortal.CommonLibrary.MvcLib.TreeModel;
-using Vortal.CommonLibrary.MvcLib.TreeModel.ValueNodes;
-using Vortal.CommonLibrary.Collections;
-using Vortal.ReferenceData.Services.Contracts;
-using Vortal.ReferenceData.Services.Contracts.Core;
-using Vortal.ReferenceData.Mvc.Core.Models;
+using Fenlalio.CommonLibrary.Caching;
+using Fenlalio.CommonLibrary.Common;
+using Fenlalio.CommonLibrary.SOA;
+using Fenlalio.CommonLibrary.MvcLib.STS;
+using Fenlalio.CommonLibrary.MvcLib.TreeModel;
+using Fenlalio.CommonLibrary.MvcLib.TreeModel.ValueNodes;
+using Fenlalio.CommonLibrary.Collections;
+using Fenlalio.ReferenceData.Services.Contracts;
+using Fenlalio.ReferenceData.Services.Contracts.Core;
+using Fenlalio.ReferenceData.Mvc.Core.Models;
 
 namespace AlneDex.ReferenceData.Mvc.Client.Helpers
 {

@@ -1,14 +1,14 @@
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using System.Linq;
-using Vortal.CommonLibrary.Caching;
-using Vortal.CommonLibrary.Common;
-using Vortal.CommonLibrary.SOA;
-using Vortal.CommonLibrary.MvcLib.STS;
-using Vortal.CommonLibrary.MvcLib.TreeModel;
-using Vortal.ReferenceData.Services.Contracts.Core;
-using Vortal.ReferenceData.Mvc.Core.Models;
-using TreeModel = Vortal.CommonLibrary.MvcLib.TreeModel;
+using Fenlalio.CommonLibrary.Caching;
+using Fenlalio.CommonLibrary.Common;
+using Fenlalio.CommonLibrary.SOA;
+using Fenlalio.CommonLibrary.MvcLib.STS;
+using Fenlalio.CommonLibrary.MvcLib.TreeModel;
+using Fenlalio.ReferenceData.Services.Contracts.Core;
+using Fenlalio.ReferenceData.Mvc.Core.Models;
+using TreeModel = Fenlalio.CommonLibrary.MvcLib.TreeModel;
 
 namespace AlneDex.ReferenceData.Mvc.Client.Helpers
 {

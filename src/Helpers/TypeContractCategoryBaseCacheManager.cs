@@ -49,7 +49,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                 XmlDocument document = new XmlDocument();
                 // The path comes from the FunctionalDomainFolder app setting; a missing file makes
                 // Load throw and leaves the instance unset.
-                document.Load(System.Configuration.ConfigurationManager.AppSettings["FunctionalDomainFolder"] + "\\Caching\\TypeContractCategoryMappingBaseData\\Mapping.xml");
+                document.Load(System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["FunctionalDomainFolder"], "Caching", "TypeContractCategoryMappingBaseData", "Mapping.xml"));
 
                 // Walks three levels: document, its root, each named mapping element, then its
                 // category entries.

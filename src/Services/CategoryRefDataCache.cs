@@ -5,13 +5,13 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
     using System.Collections.Generic;
     using System.Linq;
     using AlneDex.CommonBusiness.Services.Contracts.Categories;
+    using AlneDex.ReferenceData.Mvc.Client.Helpers;
     using Fenlalio.CommonLibrary.Caching;
     using Fenlalio.CommonLibrary.MvcLib.STS;
     using Fenlalio.CommonLibrary.SOA;
     using Fenlalio.ReferenceData.Mvc.Core.Models;
     using Fenlalio.ReferenceData.Services.Contracts;
     using Fenlalio.ReferenceData.Services.Contracts.Core;
-    using Fenlalio.ReferenceData.Services.Contracts.Core.Generated;
 
     public class CategoryRefDataCache : Cache<string, ChildCategoryRefDataCache>
     {
