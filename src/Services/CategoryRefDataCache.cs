@@ -138,7 +138,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
                 string referenceDataKey;
                 string normOrCount;
                 CacheKeyHelper.GetKeyPart(key, out referenceDataName, out referenceDataKey, out normOrCount);
-                return Get(normOrCount).Get(referenceDataName);
+                return Get(normOrCount).Get(referenceDataName, referenceDataKey);
             }
 
             throw new NotSupportedException();
@@ -155,7 +155,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
                 categoryTypeCode = UserContext.CurrentUserContext.MainCategorizationSystemCode;
             }
             var cache = Get(categoryTypeCode);
-            var result = cache.Get(categoryCode);
+            var result = cache.Get(categoryCode, null);
             return result;
         }
 
