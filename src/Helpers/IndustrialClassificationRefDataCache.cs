@@ -198,7 +198,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         /// </summary>
         public List<IndustrialClassificationRefDataModel> SearchTreeNodes(string searchText)
         {
-            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(internalCache);
+            ReferenceDataVersionDataContract versionNormDataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
+            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(internalCache, versionNormDataContract.Norm, versionNormDataContract.Version);
             XmlNodeList nodeList = GetNodeList(searchText, xml);
 
             List<IndustrialClassificationRefDataModel> modelsList = new List<IndustrialClassificationRefDataModel>();
@@ -225,7 +226,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
 
         public List<IndustrialClassificationRefDataModel> SearchTreeNodesWithoutAncestors(string searchText)
         {
-            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(internalCache);
+            ReferenceDataVersionDataContract versionNormDataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
+            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(internalCache, versionNormDataContract.Norm, versionNormDataContract.Version);
             XmlNodeList nodeList = GetNodeList(searchText, xml);
 
             List<IndustrialClassificationRefDataModel> modelsList = new List<IndustrialClassificationRefDataModel>();
@@ -274,7 +276,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
          
         public IEnumerable<IndustrialClassificationRefDataModel> GetRoots()
         {
-            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(internalCache);
+            ReferenceDataVersionDataContract versionNormDataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
+            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(internalCache, versionNormDataContract.Norm, versionNormDataContract.Version);
             // Only the top-level IndClass elements directly under the root element.
             XmlNodeList nodeList = xml.SelectNodes("//IndustrialClassifications/IndClass");
 
@@ -292,7 +295,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         
         public IEnumerable<IndustrialClassificationRefDataModel> GetChildrenByParent(string parentCode)
         {
-            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(internalCache);
+            ReferenceDataVersionDataContract versionNormDataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
+            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(internalCache, versionNormDataContract.Norm, versionNormDataContract.Version);
             XmlNode node = xml.SelectSingleNode("//IndClass[@Code=" + ToXPathLiteral(parentCode) + "]");
 
             List<IndustrialClassificationRefDataModel> modelsList = new List<IndustrialClassificationRefDataModel>();

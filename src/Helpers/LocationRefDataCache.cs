@@ -137,6 +137,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                 // Runs under the lock so readers calling WarmUp wait for the reload. warmupDone is
                 // reset so WarmUp does the reload instead of returning early.
                 base.ClearCache();
+                this.internalCache.Clear();
                 warmupDone = false;
                 this.WarmUp();
             }
@@ -236,9 +237,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
 
         public List<LocationRefDataModel> SearchTreeNodesInParent(string parentCode, string searchText)
         {
-            // This uses the document chosen by the helper's default overload. The other queries
-            // use the registered current norm and version.
-            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(this.internalCache);
+            ReferenceDataVersionDataContract dataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
+            XmlDocument xml = this.internalCache.GetXmlDocForLanguage(dataContract.Norm, dataContract.Version);
             XmlNodeList WithFirstNodeList = GetNodeListByParent(parentCode, searchText, xml);
             List<LocationRefDataModel> list = new List<LocationRefDataModel>();
             if (WithFirstNodeList.Count > 0)
@@ -264,7 +264,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
 
         public List<LocationRefDataModel> SearchTreeNodes(string searchText, string codePrefix)
         {
-            XmlDocument xml = CacheHelper.GetXmlDocForLanguage(this.internalCache);
+            ReferenceDataVersionDataContract dataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
+            XmlDocument xml = this.internalCache.GetXmlDocForLanguage(dataContract.Norm, dataContract.Version);
             XmlNodeList WithFirstNodeList = GetNodeList(searchText, xml, codePrefix);
             List<LocationRefDataModel> list = new List<LocationRefDataModel>();
             if (WithFirstNodeList.Count > 0)
