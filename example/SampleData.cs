@@ -24,7 +24,7 @@ namespace Example
                 new CommercialTermRefDataDataContract { Code = "DAF", Norm = "INCOTERMS", Version = "2000", Description = Text("Delivered at frontier", "Rendu frontière") },
                 new CultureRefDataDataContract { Code = "en-GB" },
                 new CultureRefDataDataContract { Code = "fr-BE" },
-                new CurrencyRefDataDataContract { Code = "EUR", Description = Text("Euro", "Euro"), HtmlCode = Text("&euro;", "&euro;"), IsActive = true },
+                new CurrencyRefDataDataContract { Code = "EUR", Description = Text("Euro", "Euro"), HtmlCode = Text("&euro;", "&#8364;"), IsActive = true },
                 new CurrencyRefDataDataContract { Code = "PTE", Description = Text("Portuguese escudo", "Escudo portugais"), HtmlCode = Text("Esc", "Esc"), IsActive = false },
                 new LanguageRefDataDataContract { Code = "fr", Norm = "ISO639", Version = "1", Description = Text("French", "Français") },
                 new LanguageRefDataDataContract { Code = "en", Norm = "ISO639", Version = "1", Description = Text("English", "Anglais") },

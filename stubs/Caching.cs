@@ -11,14 +11,20 @@ namespace Fenlalio.CommonLibrary.Caching
 
         protected abstract TValue AddInternal(TKey key);
 
-        /// <summary>Returns the stored value; on a miss, stores and returns what AddInternal gives.</summary>
+        /// <summary>
+        /// Returns the stored value; on a miss, returns what AddInternal gives, and stores it unless
+        /// it is null.
+        /// </summary>
         public virtual TValue Get(TKey key)
         {
             TValue value;
             if (!items.TryGetValue(key, out value))
             {
                 value = AddInternal(key);
-                items[key] = value;
+                if (value != null)
+                {
+                    items[key] = value;
+                }
             }
             return value;
         }

@@ -103,11 +103,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                         foreach (LanguageRefDataModelValueNode languageNode in refDataNode)
                         {
                             LanguageRefDataModel languageModel = languageNode.Value;
-                            var languageCode = languageModel.Code;
+                            var languageCode = CacheKeyHelper.GetKey(languageModel.Code, languageModel.Version, languageModel.Norm);
 
-                            // Stored under languageModel.Code as given, while Get looks up
-                            // composed keys. The two must match or every lookup falls through to
-                            // AddInternal.
                             this.Add(languageCode, languageModel);
                         }
                     }
