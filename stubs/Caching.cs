@@ -56,7 +56,7 @@ namespace Fenlalio.CommonLibrary.Caching
 
         public static string GetKey(string code, string version, string norm) => string.Join(Separator, code, version, norm);
 
-        public static bool IsComposedKey(string key) => key != null && key.Contains(Separator);
+        public static bool IsComposedKey(string key) => key.Contains(Separator);
 
         public static void GetKeyPart(string key, out string code, out string version, out string norm)
         {
