@@ -1,4 +1,6 @@
 using System;
+using System.Configuration;
+using System.IO;
 using System.Linq;
 using AlneDex.CommonBusiness.Services.Contracts.Categories;
 using AlneDex.ReferenceData.Mvc.Client.Helpers;
@@ -87,11 +89,31 @@ namespace AlneDex.ReferenceData.Mvc.Client.Tests
         }
 
         [Fact]
-        public void ClearCache_KeepsTheCatalogsReadable()
+        public void ClearCache_KeepsTheCatalogsReadable_AndRereadsChangedFiles()
         {
             cache.ClearCache();
 
             Assert.Equal("Fruits frais", cache.Get("03110000", "2").Description.Value);
+
+            string cacheFolder = ConfigurationManager.AppSettings["CacheFolder"];
+            string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
+            string file = Path.Combine(folder, "CategoryRefData", "TST_1_en.xml");
+            Directory.CreateDirectory(Path.GetDirectoryName(file));
+            ConfigurationManager.AppSettings["CacheFolder"] = folder;
+            try
+            {
+                File.WriteAllText(file, "<Categories><Category Code='01' Desc='Old' Not4Int='0' Not4MainCat='0' /></Categories>");
+                var changed = new ChildCategoryRefDataCache("TST");
+                File.WriteAllText(file, "<Categories><Category Code='01' Desc='New' Not4Int='0' Not4MainCat='0' /></Categories>");
+                changed.ClearCache();
+
+                Assert.Equal("New", changed.Get("01", "1").Description.Value);
+            }
+            finally
+            {
+                ConfigurationManager.AppSettings["CacheFolder"] = cacheFolder;
+                Directory.Delete(folder, true);
+            }
         }
     }
 
@@ -112,6 +134,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Tests
         {
             Assert.Equal("Farm products", Cache.Get("03000000|1|CPV", "").Description.Value);
             Assert.Equal("Machines de bureau", Cache.Get("30000000|2|CPV", "CPV").Description.Value);
+            Assert.Null(Cache.Get("30000000", "NONE"));
         }
 
         [Fact]

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using AlneDex.ReferenceData.Mvc.Client.Helpers;
 using Fenlalio.CommonLibrary.MvcLib.STS;
 using Xunit;
@@ -33,6 +34,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Tests
             Assert.Equal(new[] { "01.11" }, Cache.SearchTreeNodesWithoutAncestors(searchText).Select(o => o.Code.Value));
             Assert.Equal(new[] { rootDescription, Cache.Get("10").Description.Value }, Cache.GetRoots().Select(o => o.Description.Value));
             Assert.Equal(new[] { childDescription }, Cache.GetChildrenByParent("01").Select(o => o.Description.Value));
+            Assert.Empty(Cache.GetChildrenByParent("99"));
         }
 
         [Fact]
@@ -44,7 +46,12 @@ namespace AlneDex.ReferenceData.Mvc.Client.Tests
         [Fact]
         public void ClearCache_ReloadsTheFiles()
         {
-            Cache.ClearCache();
+            var reloads = Task.Run(() => { for (int i = 0; i < 100; i++) Cache.ClearCache(); });
+            while (!reloads.IsCompleted)
+            {
+                Assert.Equal("01.11", Cache.SearchTreeNodesWithoutAncestors("céréales").Single().Code.Value);
+            }
+            reloads.Wait();
 
             Assert.Equal("Transformation de la viande", Cache.Get("10.1").Description.Value);
         }

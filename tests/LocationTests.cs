@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading.Tasks;
 using AlneDex.ReferenceData.Mvc.Client.Helpers;
 using Fenlalio.CommonLibrary.MvcLib.STS;
 using Xunit;
@@ -97,7 +98,12 @@ namespace AlneDex.ReferenceData.Mvc.Client.Tests
         [Fact]
         public void ClearCache_ReloadsTheFiles()
         {
-            Cache.ClearCache();
+            var reloads = Task.Run(() => { for (int i = 0; i < 100; i++) Cache.ClearCache(); });
+            while (!reloads.IsCompleted)
+            {
+                Assert.Equal("BE-VAN", Cache.SearchTreeNodesWithoutAncestors("anvers").Single().Code.Value);
+            }
+            reloads.Wait();
 
             Assert.Equal("Bruxelles", Cache.Get("BE-BRU").Description.Value);
         }

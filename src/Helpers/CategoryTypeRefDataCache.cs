@@ -119,8 +119,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
           // time as the warm-up.
           lock (lockObject)
           {
-            base.ClearCache();
             warmupDone = false;
+            base.ClearCache();
             WarmUp();
           }
         }

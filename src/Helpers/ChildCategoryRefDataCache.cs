@@ -70,8 +70,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         /// </summary>
         public override void ClearCache()
         {
-            // The flag is reset before WarmUp so the files are scanned again; internalCache is not
-            // emptied, so already loaded keys keep their old documents.
+            // The flag is reset before WarmUp so the files are scanned again into a new
+            // internalCache, which replaces the old documents.
             lock (lockObject)
             {
                 base.ClearCache();
@@ -152,6 +152,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
 
               //all the files for this norm with all the versions and languages
               string searchStr = string.Format("{0}_*_*.xml", Norm);
+              var documents = new Dictionary<string, XmlDocument>();
 
               foreach (string xmlDoc in Directory.EnumerateFiles(cacheDir, searchStr))
               {
@@ -191,9 +192,9 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
 
                     // The first document loaded for a key wins; later files mapping to the same
                     // norm, version and language are ignored.
-                    if (!internalCache.ContainsKey(natVersionLangKey))
+                    if (!documents.ContainsKey(natVersionLangKey))
                       {
-                        internalCache.Add(natVersionLangKey, doc);
+                        documents.Add(natVersionLangKey, doc);
                       }
                   }
                 }
@@ -201,6 +202,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                 {
                 }
               }
+              // Replaced whole, so lookups reading it without the lock never see a half-filled set.
+              internalCache = documents;
               // The flag is set even if no file loaded, so an empty folder is not rescanned until
               // ClearCache.
               warmupDone = true;
@@ -275,9 +278,9 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             // if page suffix exists then slice the list and return on the specified page
             if (searchTextSplit.Length > 1)
             {
-                 // A non-numeric suffix makes int.Parse throw; a negative page is turned positive,
-                 // so "abc_-2" reads page 2.
-                 page = Math.Abs(int.Parse(searchTextSplit[1]));
+                 // A non-numeric suffix reads page 0, all the nodes; a negative page is turned
+                 // positive, so "abc_-2" reads page 2.
+                 page = int.TryParse(searchTextSplit[1], out page) ? Math.Abs(page) : 0;
                  listMatchedNodes = getNodesFromPagination(page, listMatchedNodes.ToArray());
             }
 

@@ -42,8 +42,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         }
 
         /// <summary>
-        /// Filled only under lockObject during WarmUp and emptied in ClearCache; lookups read it
-        /// without locking.
+        /// Replaced whole under lockObject at the end of WarmUp; lookups read it without locking
+        /// and see either the old or the new documents, never a half-filled set.
         /// </summary>
         private Dictionary<string, XmlDocument> internalCache = new Dictionary<string, XmlDocument>();
         
@@ -77,6 +77,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                         // CacheFolder is joined to the folder name with no separator, so the
                         // setting must end with a path separator.
                         string path = string.Format("{0}{1}", ConfigurationManager.AppSettings["CacheFolder"], ReferenceDataName);
+                        var documents = new Dictionary<string, XmlDocument>();
 
                         foreach (string fileName in Directory.EnumerateFiles(path))
                         {
@@ -93,8 +94,9 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                             // abort the warm-up.
                             string key = string.Format("{0}_{1}_{2}", xml.SelectSingleNode("IndustrialClassifications").Attributes["Norm"].Value, xml.SelectSingleNode("IndustrialClassifications").Attributes["Version"].Value, xml.SelectSingleNode("IndustrialClassifications").Attributes["Lang"].Value);
 
-                            internalCache.Add(key, xml);
+                            documents.Add(key, xml);
                         }
+                        internalCache = documents;
 
                         // Set only after every file has loaded; if one file fails, the next call
                         // retries the whole folder.
@@ -111,7 +113,6 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                 // Everything is cleared and reloaded under the same lock as WarmUp, so no other
                 // warm-up can run part-way through.
                 base.ClearCache();
-                internalCache.Clear();
                 warmupDone = false;
                 WarmUp();
             }
@@ -161,9 +162,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         }
 
         /// <summary>
-        /// Version and Norm come from the document's first child, so the root element must be the
-        /// document's first node (no XML declaration or comment before it). Returns null for a node
-        /// with no attributes, such as a text or whitespace child.
+        /// Version and Norm come from the document's root element. Returns null for a node with no
+        /// attributes, such as a text or whitespace child.
         /// </summary>
         private IndustrialClassificationRefDataModel CreateInstanceFromXmlNode(XmlDocument xml, XmlNode node)
         {
@@ -171,8 +171,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             {
                 IndustrialClassificationRefDataModel model = new IndustrialClassificationRefDataModel();
                 model.Code.Value = node.Attributes.GetNamedItem("Code").InnerText;
-                model.Version.Value = xml.FirstChild.Attributes.GetNamedItem("Version").InnerText;
-                model.Norm.Value = xml.FirstChild.Attributes.GetNamedItem("Norm").InnerText;
+                model.Version.Value = xml.DocumentElement.Attributes.GetNamedItem("Version").InnerText;
+                model.Norm.Value = xml.DocumentElement.Attributes.GetNamedItem("Norm").InnerText;
                 model.Description.Value = node.Attributes.GetNamedItem("Desc").InnerText;
                 model.DivisionCode.Value = node.Attributes.GetNamedItem("DivisionCode").InnerText;
                 model.GroupCode.Value = node.Attributes.GetNamedItem("GroupCode").InnerText;
@@ -300,9 +300,9 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             XmlNode node = xml.SelectSingleNode("//IndClass[@Code=" + ToXPathLiteral(parentCode) + "]");
 
             List<IndustrialClassificationRefDataModel> modelsList = new List<IndustrialClassificationRefDataModel>();
-            // ChildNodes is never null for an element; an unknown parentCode gives a null node
-            // instead. Whitespace or text children come back as null entries.
-            if (node.ChildNodes != null)
+            // An unknown parentCode gives a null node and an empty list. Whitespace or text
+            // children come back as null entries.
+            if (node != null && node.ChildNodes != null)
             {
                 foreach (XmlNode childNode in node.ChildNodes)
                 {

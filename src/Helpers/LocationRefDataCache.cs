@@ -98,6 +98,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                         // "C:\cache\LocationRefData".
                         var filePathBase = string.Format("{0}{1}", ConfigurationManager.AppSettings["CacheFolder"],
                             ReferenceDataName);
+                        var documents = new Dictionary<string, XmlDocument>();
 
                         foreach (string file in Directory.EnumerateFiles(filePathBase))
                         {
@@ -121,8 +122,11 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                                                             .Attributes["Version"].Value,
                                                             xmlDocument.SelectSingleNode("Locations")
                                                             .Attributes["Lang"].Value);
-                            this.internalCache.Add(cacheKey, xmlDocument);
+                            documents.Add(cacheKey, xmlDocument);
                         }
+                        // Replaced whole, so lookups reading it without the lock see either the
+                        // old or the new documents.
+                        this.internalCache = documents;
 
                         warmupDone = true;
                     }
@@ -137,7 +141,6 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                 // Runs under the lock so readers calling WarmUp wait for the reload. warmupDone is
                 // reset so WarmUp does the reload instead of returning early.
                 base.ClearCache();
-                this.internalCache.Clear();
                 warmupDone = false;
                 this.WarmUp();
             }
@@ -202,12 +205,11 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                 model.Code.Value = node.Attributes.GetNamedItem("Code").InnerText;
                 model.Language.Value = node.Attributes.GetNamedItem("Language") != null ?
                     node.Attributes.GetNamedItem("Language").Value : string.Empty;
-                // xml.FirstChild is taken to be the Locations root. An XML declaration before it
-                // would make FirstChild a different node.
-                model.DefaultLanguage.Value = xml.FirstChild.Attributes.GetNamedItem("Lang") != null ?
-                    xml.FirstChild.Attributes.GetNamedItem("Lang").InnerText : CultureHelper.DefaultLanguageCode;
-                model.Version.Value = xml.FirstChild.Attributes.GetNamedItem("Version").InnerText;
-                model.Norm.Value = xml.FirstChild.Attributes.GetNamedItem("Norm").InnerText;
+                // xml.DocumentElement is the Locations root, whatever declaration comes before it.
+                model.DefaultLanguage.Value = xml.DocumentElement.Attributes.GetNamedItem("Lang") != null ?
+                    xml.DocumentElement.Attributes.GetNamedItem("Lang").InnerText : CultureHelper.DefaultLanguageCode;
+                model.Version.Value = xml.DocumentElement.Attributes.GetNamedItem("Version").InnerText;
+                model.Norm.Value = xml.DocumentElement.Attributes.GetNamedItem("Norm").InnerText;
                 model.Description.Value = node.Attributes.GetNamedItem("Desc").InnerText;
                 // HtmlCode is filled from Desc as well.
                 model.HtmlCode.Value = node.Attributes.GetNamedItem("Desc").InnerText;

@@ -66,10 +66,10 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
                 return new ChildCategoryRefDataCache(normOrCount);
             }
             // Finds the current-version entry whose Norm equals the key; when none matches, Find
-            // returns a default pair with a null Value, and reading Norm then throws.
+            // returns a default pair with a null Value, and no child is made.
             var currentVersion = ReferenceDataCurrentVersionNormCache.Instance.GetAll()
                 .Where(o => o.Key.StartsWith(ReferenceDataName)).ToList().Find(o => o.Value.Norm == key).Value;
-            return new ChildCategoryRefDataCache(currentVersion.Norm);
+            return currentVersion == null ? null : new ChildCategoryRefDataCache(currentVersion.Norm);
 
         }
 
@@ -118,12 +118,16 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
         }
 
         /// <summary>
-        /// Resetting the flag before clearing lets the next GetAll rebuild the children.
+        /// Resetting the flag before clearing lets the next GetAll rebuild the children; the lock
+        /// keeps a warm-up from running between the two.
         /// </summary>
         public override void ClearCache()
         {
-            warmupDone = false;
-            base.ClearCache();
+            lock (lockObject)
+            {
+                warmupDone = false;
+                base.ClearCache();
+            }
         }
 
         /// <summary>
@@ -155,7 +159,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
                 categoryTypeCode = UserContext.CurrentUserContext.MainCategorizationSystemCode;
             }
             var cache = Get(categoryTypeCode);
-            var result = cache.Get(categoryCode, null);
+            var result = cache?.Get(categoryCode, null);
             return result;
         }
 
@@ -165,7 +169,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
             {
                 norm = UserContext.CurrentUserContext.MainCategorizationSystemCode;
             }
-            var result = Get(norm).Get(code, version);
+            var result = Get(norm)?.Get(code, version);
             return result;
         }
 
@@ -192,7 +196,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
         public List<CategoryRefDataModel> SearchTreeNodes(string searchText, string categoryTypeCode,
             CategorizationRulesDataContract categorizationRule, string catalogVersion)
         {
-            var result = Get(categoryTypeCode).SearchTreeNodes(searchText, categorizationRule, catalogVersion);
+            var result = Get(categoryTypeCode)?.SearchTreeNodes(searchText, categorizationRule, catalogVersion);
             return result;
         }
 
@@ -206,14 +210,14 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
 
         public IEnumerable<CategoryRefDataModel> GetRootsByCategoryType(string categoryType, string catalogVersion)
         {
-            var result = Get(categoryType).GetRoots(catalogVersion);
+            var result = Get(categoryType)?.GetRoots(catalogVersion);
             return result;
         }
 
         public IEnumerable<CategoryRefDataModel> GetChildrenByParentCategory(string categoryCode, string categoryTypeCode,
             string catalogVersion)
         {
-            var result = Get(categoryTypeCode).GetChildrenByParentCategory(categoryCode, catalogVersion);
+            var result = Get(categoryTypeCode)?.GetChildrenByParentCategory(categoryCode, catalogVersion);
             return result;
         }
 
@@ -232,14 +236,14 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
         public IEnumerable<CategoryRefDataModel> GetRootsByCategoryTypeOwner(string categoryTypeCode,
             string catalogVersion)
         {
-            var result = Get(categoryTypeCode).GetRoots(catalogVersion);
+            var result = Get(categoryTypeCode)?.GetRoots(catalogVersion);
             return result;
         }
         public List<CategoryRefDataModel> SearchTreeNodesWithoutAncestors(string searchText, string categoryTypeCode,
             string catalogVersion, CategorizationRulesDataContract categorizationRule, int maxElements = Int32.MaxValue,
             bool distinctCategItemCode = false)
         {
-            var result = Get(categoryTypeCode).SearchTreeNodesWithoutAncestors(searchText, catalogVersion,
+            var result = Get(categoryTypeCode)?.SearchTreeNodesWithoutAncestors(searchText, catalogVersion,
                 categorizationRule, maxElements, distinctCategItemCode);
             return result;
         }
