@@ -94,13 +94,13 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             }
 
             string natKey = key;
-            string natCat, natVer;
+            string natCat, natNorm;
 
             // A composed key carries its own catalog version, which overrides the argument when it
             // is not empty.
             if (CacheKeyHelper.IsComposedKey(key))
             {
-                CacheKeyHelper.GetKeyPart(key, out natKey, out natCat, out natVer);
+                CacheKeyHelper.GetKeyPart(key, out natKey, out natCat, out natNorm);
                 if (!string.IsNullOrEmpty(natCat))
                 {
                     catalogVersion = natCat;

@@ -128,8 +128,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             }
             // A bare code is given the current version and norm registered for this reference
             // data.
-            var o = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
-            key = CacheKeyHelper.GetKey(key, o.Version, o.Norm);
+            var currentVersion = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
+            key = CacheKeyHelper.GetKey(key, currentVersion.Version, currentVersion.Norm);
 
             return base.Get(key);
         }

@@ -241,14 +241,14 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         {
             ReferenceDataVersionDataContract dataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
             XmlDocument xml = this.internalCache.GetXmlDocForLanguage(dataContract.Norm, dataContract.Version);
-            XmlNodeList WithFirstNodeList = GetNodeListByParent(parentCode, searchText, xml);
+            XmlNodeList nodeList = GetNodeListByParent(parentCode, searchText, xml);
             List<LocationRefDataModel> list = new List<LocationRefDataModel>();
-            if (WithFirstNodeList.Count > 0)
+            if (nodeList.Count > 0)
             {
-                foreach (XmlNode node in WithFirstNodeList)
+                foreach (XmlNode node in nodeList)
                 {
-                    var apiNode = node;
-                    var model = this.CreateInstanceFromXmlNode(xml, apiNode);
+                    var currentNode = node;
+                    var model = this.CreateInstanceFromXmlNode(xml, currentNode);
                     var children = Instance.GetChildrenByParentLocation(model.Code);
                     // Only leaves, meaning locations without children, are kept. Each one is
                     // inserted at the front, so matches come out in reverse document order.
@@ -268,14 +268,14 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         {
             ReferenceDataVersionDataContract dataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
             XmlDocument xml = this.internalCache.GetXmlDocForLanguage(dataContract.Norm, dataContract.Version);
-            XmlNodeList WithFirstNodeList = GetNodeList(searchText, xml, codePrefix);
+            XmlNodeList nodeList = GetNodeList(searchText, xml, codePrefix);
             List<LocationRefDataModel> list = new List<LocationRefDataModel>();
-            if (WithFirstNodeList.Count > 0)
+            if (nodeList.Count > 0)
             {
-                foreach (XmlNode node in WithFirstNodeList)
+                foreach (XmlNode node in nodeList)
                 {
-                    XmlNode apiNode = node;
-                    LocationRefDataModel model = this.CreateInstanceFromXmlNode(xml, apiNode);
+                    XmlNode currentNode = node;
+                    LocationRefDataModel model = this.CreateInstanceFromXmlNode(xml, currentNode);
                     var children = Instance.GetChildrenByParentLocation(model.Code);
                     if (children == null || children.Count() <= 0)
                         list.Insert(0, model);
@@ -283,11 +283,11 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                     // ancestor as it goes. Each step looks up the first node with the parent code,
                     // so the chain relies on codes being unique across the document.
                     while (model.ParentLocationCode.Value != null
-                        && apiNode.ParentNode != null
-                        && apiNode.ParentNode.Name.Equals("Location"))
+                        && currentNode.ParentNode != null
+                        && currentNode.ParentNode.Name.Equals("Location"))
                     {
-                        apiNode = xml.SelectSingleNode("//Location[@Code=" + ToXPathLiteral(model.ParentLocationCode.Value) + "]");
-                        model = this.CreateInstanceFromXmlNode(xml, apiNode);
+                        currentNode = xml.SelectSingleNode("//Location[@Code=" + ToXPathLiteral(model.ParentLocationCode.Value) + "]");
+                        model = this.CreateInstanceFromXmlNode(xml, currentNode);
                         children = Instance.GetChildrenByParentLocation(model.Code);
                         if (children == null || children.Count() <= 0)
                             list.Insert(0, model);
@@ -302,14 +302,14 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
         {
             ReferenceDataVersionDataContract dataContract = ReferenceDataCurrentVersionNormCache.Instance.Get(ReferenceDataName);
             XmlDocument xml = this.internalCache.GetXmlDocForLanguage(dataContract.Norm, dataContract.Version);
-            XmlNodeList WithFirstNodeList = GetNodeList(searchText, xml);
+            XmlNodeList nodeList = GetNodeList(searchText, xml);
             List<LocationRefDataModel> list = new List<LocationRefDataModel>();
-            if (WithFirstNodeList.Count > 0)
+            if (nodeList.Count > 0)
             {
-                foreach (XmlNode node in WithFirstNodeList)
+                foreach (XmlNode node in nodeList)
                 {
-                    var apiNode = node;
-                    var model = this.CreateInstanceFromXmlNode(xml, apiNode);
+                    var currentNode = node;
+                    var model = this.CreateInstanceFromXmlNode(xml, currentNode);
                     list.Add(model);
                 }
             }

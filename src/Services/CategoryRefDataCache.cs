@@ -59,11 +59,11 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
             // without consulting the current-version cache.
             if (CacheKeyHelper.IsComposedKey(key))
             {
-                string composedKey;
-                string referenceDataName;
-                string normOrCount;
-                CacheKeyHelper.GetKeyPart(key, out composedKey, out referenceDataName, out normOrCount);
-                return new ChildCategoryRefDataCache(normOrCount);
+                string code;
+                string version;
+                string norm;
+                CacheKeyHelper.GetKeyPart(key, out code, out version, out norm);
+                return new ChildCategoryRefDataCache(norm);
             }
             // Finds the current-version entry whose Norm equals the key; when none matches, Find
             // returns a default pair with a null Value, and no child is made.
@@ -138,11 +138,11 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
         {
             if (CacheKeyHelper.IsComposedKey(key))
             {
-                string referenceDataName;
-                string referenceDataKey;
-                string normOrCount;
-                CacheKeyHelper.GetKeyPart(key, out referenceDataName, out referenceDataKey, out normOrCount);
-                return Get(normOrCount).Get(referenceDataName, referenceDataKey);
+                string code;
+                string version;
+                string norm;
+                CacheKeyHelper.GetKeyPart(key, out code, out version, out norm);
+                return Get(norm).Get(code, version);
             }
 
             throw new NotSupportedException();
