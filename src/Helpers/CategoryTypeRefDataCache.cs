@@ -100,9 +100,8 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                 foreach (CategoryTypeRefDataModelValueNode node in results)
                 {
                   var item = node.Value;
-                  string keyField = item.Code;
                   // Entries are keyed by Code.
-                  Add(keyField, item);
+                  Add(item.Code, item);
                 }
               }
               // The flag is set after loading completes, so other readers wait on the lock instead

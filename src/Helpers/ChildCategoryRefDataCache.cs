@@ -371,8 +371,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                 {
                     for (int i = 0; i < maxElements.Value; i++)
                     {
-                        var o = CreateInstanceFromXmlNode(nodes[i], catalogVersion);
-                        matchedCategories.Add(o);
+                        matchedCategories.Add(CreateInstanceFromXmlNode(nodes[i], catalogVersion));
                     }
                 }
                 else
@@ -380,8 +379,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                     foreach (XmlNode node in nodes)
                     {
                         // convert the xmlnode to the model
-                        var o = CreateInstanceFromXmlNode(node, catalogVersion);
-                        matchedCategories.Add(o);
+                        matchedCategories.Add(CreateInstanceFromXmlNode(node, catalogVersion));
                     }
 
                 }

@@ -124,9 +124,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                             CultureRefDataModel culture = item.Value;
                             // Code is a StringValueNode; it is passed where the base Add expects a
                             // string key.
-                            StringValueNode key = culture.Code;
-
-                            Add(key, culture);
+                            Add(culture.Code, culture);
                         }
                     }
                 }

@@ -235,8 +235,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             {
                 foreach (XmlNode node in nodeList)
                 {
-                    XmlNode childNode = node;
-                    IndustrialClassificationRefDataModel model = this.CreateInstanceFromXmlNode(xml, childNode);
+                    IndustrialClassificationRefDataModel model = this.CreateInstanceFromXmlNode(xml, node);
                     modelsList.Add(model);
                 }
             }

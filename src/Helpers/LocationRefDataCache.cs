@@ -247,8 +247,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             {
                 foreach (XmlNode node in nodeList)
                 {
-                    var currentNode = node;
-                    var model = this.CreateInstanceFromXmlNode(xml, currentNode);
+                    var model = this.CreateInstanceFromXmlNode(xml, node);
                     var children = Instance.GetChildrenByParentLocation(model.Code);
                     // Only leaves, meaning locations without children, are kept. Each one is
                     // inserted at the front, so matches come out in reverse document order.
@@ -308,8 +307,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             {
                 foreach (XmlNode node in nodeList)
                 {
-                    var currentNode = node;
-                    var model = this.CreateInstanceFromXmlNode(xml, currentNode);
+                    var model = this.CreateInstanceFromXmlNode(xml, node);
                     list.Add(model);
                 }
             }

@@ -127,9 +127,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
             {
                 // Description is shown in the current user's language.
                 retDict.TryAdd(item, string.Format("Description: {0}",
-                    new object[]{
-                        timeZoneRefDataModels[item].Description.GetValueFromCulture(UserContext.CurrentUserContext.GetLanguageCode(), false)
-                }));
+                    timeZoneRefDataModels[item].Description.GetValueFromCulture(UserContext.CurrentUserContext.GetLanguageCode(), false)));
             }
 
             return retDict;

@@ -71,9 +71,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Helpers
                             }
                             else
                             {
-                                chList = new List<string>();
                                 chList.Add(xmlNode.Attributes["Name"].Value);
-                                result[item.InnerText].AddRange(chList);
                             }
                         }
                     }

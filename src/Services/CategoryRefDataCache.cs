@@ -106,8 +106,7 @@ namespace AlneDex.ReferenceData.Mvc.Client.Services
                         {
                             // One child cache per norm listed under this reference data name in
                             // the current-version cache.
-                            var childCategotyRefDataCache = new ChildCategoryRefDataCache(normKeyValue.Value.Norm);
-                            Add(normKeyValue.Value.Norm, childCategotyRefDataCache);
+                            Add(normKeyValue.Value.Norm, new ChildCategoryRefDataCache(normKeyValue.Value.Norm));
                         }
                         // Set only after every child has been added, so a concurrent GetAll either
                         // warms again under the lock or sees the full set.
